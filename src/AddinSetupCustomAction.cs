@@ -22,7 +22,7 @@ namespace AddinSetupCustomAction
     /// and Uninstall on it.
     /// </summary>
     [RunInstaller(true)]
-    public class AddinSetupCustomAction : System.Configuration.Install.Installer
+    public partial class AddinSetupCustomAction : System.Configuration.Install.Installer
     {
         private System.ComponentModel.IContainer components = null;
 
