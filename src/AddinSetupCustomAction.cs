@@ -59,6 +59,7 @@ namespace AddinSetupCustomAction
                 {
                     outlookVersion = "15.0";
                 }
+                key.Close();
             }
             catch (Exception)
             {               
@@ -101,7 +102,7 @@ namespace AddinSetupCustomAction
             regKey = Registry.LocalMachine.OpenSubKey(regKeyPath, true);
             if (regKey == null)
             {
-                Registry.LocalMachine.CreateSubKey(regKeyPath);
+                Registry.LocalMachine.CreateSubKey(regKeyPath)?.Close();
             }
             else
             {
