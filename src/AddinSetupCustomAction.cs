@@ -340,7 +340,7 @@ namespace AddinSetupCustomAction
         /// stored value, then _defaultValue. It always writes the result back, so existing values
         /// are rewritten even when unchanged.
         /// </summary>
-        public void SetRegistryValues(string regPatch)
+        public void SetRegistryValues(string regPath)
         {
             RegistryKey regKey = null;
 
@@ -348,7 +348,7 @@ namespace AddinSetupCustomAction
             {
                 // Opened writable so the same handle can read the current value and then overwrite
                 // it.
-                regKey = Registry.LocalMachine.OpenSubKey(regPatch, true);
+                regKey = Registry.LocalMachine.OpenSubKey(regPath, true);
                 if (regKey != null)
                 {
                     Trace.WriteLine("> Registry: " + _registryKey);
@@ -371,10 +371,10 @@ namespace AddinSetupCustomAction
                         // ignored and the default is kept.
                         if (regPropertyValue != null)
                         {
-                            string cmdValue = regPropertyValue.ToString();
-                            if (!string.IsNullOrEmpty(cmdValue))
+                            string storedValue = regPropertyValue.ToString();
+                            if (!string.IsNullOrEmpty(storedValue))
                             {
-                                propertyValue = cmdValue;
+                                propertyValue = storedValue;
                                 Trace.WriteLine("propertyValue (Registry): " + propertyValue);
                             }
                         }
