@@ -362,10 +362,6 @@ namespace AddinSetupCustomAction
                     if (string.IsNullOrEmpty(cmd))
                     {
                         object regPropertyValue = regKey.GetValue(_registryKey);
-                        if (regPropertyValue != null)
-                        {
-                            string key = regPropertyValue.ToString();
-                        }
                         // A stored DWord converts to its decimal text, such as "2048", so it can
                         // later be written back with the same kind. An empty stored string is
                         // ignored and the default is kept.
