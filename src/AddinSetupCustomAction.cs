@@ -98,8 +98,7 @@ namespace AddinSetupCustomAction
         /// </summary>
         private void CreateRegKey(string regKeyPath)
         {
-            RegistryKey regKey = null;            
-            regKey = Registry.LocalMachine.OpenSubKey(regKeyPath, true);
+            RegistryKey regKey = Registry.LocalMachine.OpenSubKey(regKeyPath, true);
             if (regKey == null)
             {
                 Registry.LocalMachine.CreateSubKey(regKeyPath)?.Close();
